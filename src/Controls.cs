@@ -37,17 +37,69 @@ namespace Welraro.JunkCleaner
     }
 
     /// <summary>
-    /// A pill with the current state's text, coloured by its tone.
+    /// Base of the small painted controls: double-buffered painting over the parent's
+    /// background, the pointer's hover tracked, and a repaint on every change of state.
     /// </summary>
-    internal sealed class StatusBadge : Control
+    internal abstract class PaintedControl : Control
     {
-        private BadgeTone _tone = BadgeTone.Neutral;
+        private bool _hover;
 
-        public StatusBadge()
+        protected PaintedControl()
         {
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             BackColor = Color.Transparent;
         }
+
+        protected bool IsHovered
+        {
+            get { return _hover; }
+        }
+
+        protected override void OnMouseEnter(EventArgs e)
+        {
+            base.OnMouseEnter(e);
+            _hover = true;
+            Invalidate();
+        }
+
+        protected override void OnMouseLeave(EventArgs e)
+        {
+            base.OnMouseLeave(e);
+            _hover = false;
+            Invalidate();
+        }
+
+        protected override void OnEnabledChanged(EventArgs e)
+        {
+            base.OnEnabledChanged(e);
+            Invalidate();
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            base.OnTextChanged(e);
+            Invalidate();
+        }
+
+        protected override void OnGotFocus(EventArgs e)
+        {
+            base.OnGotFocus(e);
+            Invalidate();
+        }
+
+        protected override void OnLostFocus(EventArgs e)
+        {
+            base.OnLostFocus(e);
+            Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// A pill with the current state's text, coloured by its tone.
+    /// </summary>
+    internal sealed class StatusBadge : PaintedControl
+    {
+        private BadgeTone _tone = BadgeTone.Neutral;
 
         public void SetState(BadgeTone tone, string text)
         {
@@ -77,60 +129,31 @@ namespace Welraro.JunkCleaner
             RectangleF textRect = new RectangleF(20f * scale, 0f, Width - 26f * scale, Height);
             Theme.DrawText(e.Graphics, Text, Font, ink, textRect, StringAlignment.Center, StringAlignment.Center);
         }
-
-        protected override void OnTextChanged(EventArgs e)
-        {
-            base.OnTextChanged(e);
-            Invalidate();
-        }
     }
 
     /// <summary>
     /// Painted link text: LinkColor at rest, HoverColor under the pointer, dimmed when disabled.
     /// Clicking raises the control's Click.
     /// </summary>
-    internal sealed class TextLink : Control
+    internal sealed class TextLink : PaintedControl
     {
-        private bool _hover;
         public Color LinkColor = Theme.Teal;
         public Color HoverColor = Theme.TealDark;
 
         public TextLink()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             Cursor = Cursors.Hand;
-        }
-
-        protected override void OnMouseEnter(EventArgs e)
-        {
-            base.OnMouseEnter(e);
-            _hover = true;
-            Invalidate();
-        }
-
-        protected override void OnMouseLeave(EventArgs e)
-        {
-            base.OnMouseLeave(e);
-            _hover = false;
-            Invalidate();
         }
 
         protected override void OnEnabledChanged(EventArgs e)
         {
             base.OnEnabledChanged(e);
             Cursor = Enabled ? Cursors.Hand : Cursors.Default;
-            Invalidate();
-        }
-
-        protected override void OnTextChanged(EventArgs e)
-        {
-            base.OnTextChanged(e);
-            Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            Color color = !Enabled ? Theme.Alpha(LinkColor, 90) : (_hover ? HoverColor : LinkColor);
+            Color color = !Enabled ? Theme.Alpha(LinkColor, 90) : (IsHovered ? HoverColor : LinkColor);
             Theme.DrawText(e.Graphics, Text, Font, color, ClientRectangle, StringAlignment.Center, StringAlignment.Center);
         }
     }
@@ -138,7 +161,7 @@ namespace Welraro.JunkCleaner
     /// <summary>
     /// Thin progress bar. SetIndeterminate runs a moving segment until the next SetValue.
     /// </summary>
-    internal sealed class StepBar : Control
+    internal sealed class StepBar : PaintedControl
     {
         private int _value;
         private bool _indeterminate;
@@ -147,8 +170,6 @@ namespace Welraro.JunkCleaner
 
         public StepBar()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-            BackColor = Color.Transparent;
             _timer = new Timer();
             _timer.Interval = 30;
             _timer.Tick += delegate
@@ -215,9 +236,8 @@ namespace Welraro.JunkCleaner
     /// <summary>
     /// Rounded painted button. It clicks by mouse, and by Space or Enter while focused.
     /// </summary>
-    internal sealed class RoundButton : Control
+    internal sealed class RoundButton : PaintedControl
     {
-        private bool _hover;
         private bool _pressed;
         public Color NormalFill = Theme.Teal;
         public Color HoverFill = Theme.TealDark;
@@ -231,26 +251,16 @@ namespace Welraro.JunkCleaner
 
         public RoundButton()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-            BackColor = Color.Transparent;
+            SetStyle(ControlStyles.Selectable, true);
             Cursor = Cursors.Hand;
             TabStop = true;
             AccessibleRole = AccessibleRole.PushButton;
         }
 
-        protected override void OnMouseEnter(EventArgs e)
-        {
-            base.OnMouseEnter(e);
-            _hover = true;
-            Invalidate();
-        }
-
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
-            _hover = false;
             _pressed = false;
-            Invalidate();
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -288,28 +298,8 @@ namespace Welraro.JunkCleaner
         protected override void OnEnabledChanged(EventArgs e)
         {
             base.OnEnabledChanged(e);
-            _hover = false;
             _pressed = false;
             Cursor = Enabled ? Cursors.Hand : Cursors.Default;
-            Invalidate();
-        }
-
-        protected override void OnTextChanged(EventArgs e)
-        {
-            base.OnTextChanged(e);
-            Invalidate();
-        }
-
-        protected override void OnGotFocus(EventArgs e)
-        {
-            base.OnGotFocus(e);
-            Invalidate();
-        }
-
-        protected override void OnLostFocus(EventArgs e)
-        {
-            base.OnLostFocus(e);
-            Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -318,7 +308,7 @@ namespace Welraro.JunkCleaner
             Theme.Prepare(e.Graphics);
             RectangleF frame = new RectangleF(0.5f * scale, 0.5f * scale, Width - scale, Height - scale);
             float radius = 10f * scale;
-            Color fill = !Enabled ? DisabledFill : (_pressed ? PressedFill : (_hover ? HoverFill : NormalFill));
+            Color fill = !Enabled ? DisabledFill : (_pressed ? PressedFill : (IsHovered ? HoverFill : NormalFill));
             Theme.FillRounded(e.Graphics, frame, radius, fill);
             if (BorderColor.A > 0) Theme.DrawRounded(e.Graphics, frame, radius, BorderColor, Math.Max(1f, scale));
             if (Focused && Enabled)
@@ -348,37 +338,20 @@ namespace Welraro.JunkCleaner
     /// Caption button of the frameless window: a white glyph on the dark header, with a hover
     /// fill that turns red for Close.
     /// </summary>
-    internal sealed class ChromeButton : Control
+    internal sealed class ChromeButton : PaintedControl
     {
-        private bool _hover;
         public ChromeGlyph Glyph;
 
         public ChromeButton()
         {
-            SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
-            BackColor = Color.Transparent;
             AccessibleRole = AccessibleRole.PushButton;
-        }
-
-        protected override void OnMouseEnter(EventArgs e)
-        {
-            base.OnMouseEnter(e);
-            _hover = true;
-            Invalidate();
-        }
-
-        protected override void OnMouseLeave(EventArgs e)
-        {
-            base.OnMouseLeave(e);
-            _hover = false;
-            Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             float scale = Theme.Scale(this);
             Theme.Prepare(e.Graphics);
-            if (_hover)
+            if (IsHovered)
             {
                 Color hoverFill = Glyph == ChromeGlyph.Close ? Color.FromArgb(224, 52, 52) : Color.FromArgb(40, 255, 255, 255);
                 using (SolidBrush brush = new SolidBrush(hoverFill)) e.Graphics.FillRectangle(brush, ClientRectangle);
