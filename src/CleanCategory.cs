@@ -24,7 +24,7 @@ namespace Welraro.JunkCleaner
         public CleanRisk Risk;
         public bool DefaultChecked;
         public bool IsRecycleBin;
-        public readonly List<CleanTarget> Targets = new List<CleanTarget>();
+        private readonly List<CleanTarget> _targets = new List<CleanTarget>();
         public readonly List<string> SourcePaths = new List<string>();
         public readonly List<CleanFile> Files = new List<CleanFile>();
         public long SizeBytes;
@@ -64,7 +64,7 @@ namespace Welraro.JunkCleaner
         /// </summary>
         public void Add(CleanTarget target)
         {
-            Targets.Add(target);
+            _targets.Add(target);
             SourcePaths.Add(target.ExactFile || target.Pattern == "*" ? target.Path : System.IO.Path.Combine(target.Path, target.Pattern));
         }
 
@@ -88,9 +88,9 @@ namespace Welraro.JunkCleaner
                     ItemCount = (int)info.Items;
                     return;
                 }
-                for (int i = 0; i < Targets.Count; i++)
+                for (int i = 0; i < _targets.Count; i++)
                 {
-                    CleanTarget target = Targets[i];
+                    CleanTarget target = _targets[i];
                     DateTime cutoff = DateTime.UtcNow.AddHours(-target.MinimumAgeHours);
                     if (target.ExactFile)
                     {
