@@ -13,6 +13,7 @@ namespace Welraro.JunkCleaner
     {
         private const string FontFamilyName = "Microsoft YaHei UI";
         private static readonly string[] Units = { "B", "KB", "MB", "GB", "TB" };
+        private static float _scale;
 
         // The palette sits with the header's teal gradient, which runs from (4, 61, 60) to
         // (12, 99, 96).
@@ -42,19 +43,20 @@ namespace Welraro.JunkCleaner
 
         /// <summary>
         /// Pixels per 96-DPI design unit. The process is system DPI-aware (app.manifest), so
-        /// every window shares the screen's DPI, and a control whose handle does not exist yet
-        /// takes it from the screen instead of creating its handle early.
+        /// every window shares the screen's DPI: it is read once, from the screen, since the
+        /// painting code asks on every paint and a control may not have its handle yet.
         /// </summary>
         public static float Scale(Control control)
         {
-            try
+            if (_scale == 0f)
             {
-                using (Graphics graphics = control != null && control.IsHandleCreated ? control.CreateGraphics() : Graphics.FromHwnd(IntPtr.Zero))
+                try
                 {
-                    return graphics.DpiX / 96f;
+                    using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero)) _scale = graphics.DpiX / 96f;
                 }
+                catch { _scale = 1f; }
             }
-            catch { return 1f; }
+            return _scale;
         }
 
         public static void Prepare(Graphics graphics)
