@@ -607,6 +607,9 @@ namespace Welraro.JunkCleaner
             long total = 0;
             for (int i = 0; i < _categories.Count; i++)
             {
+                // A scan that failed midway never reached the later categories, so they leave the
+                // scanning state here and their cards show them as not scanned.
+                _categories[i].IsScanning = false;
                 total += _categories[i].SizeBytes;
                 _cards[i].Invalidate();
             }

@@ -189,7 +189,7 @@ namespace Welraro.JunkCleaner
             else
             {
                 Theme.FillRounded(e.Graphics, checkRect, 5f * scale, Theme.White);
-                Theme.DrawRounded(e.Graphics, checkRect, 5f * scale, _hover ? Theme.Accent : Theme.BorderStrong, Math.Max(1f, scale));
+                Theme.DrawRounded(e.Graphics, checkRect, 5f * scale, _hover && !_busy ? Theme.Accent : Theme.BorderStrong, Math.Max(1f, scale));
             }
 
             float iconBox = 30f * scale;
