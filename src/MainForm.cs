@@ -742,14 +742,13 @@ namespace Welraro.JunkCleaner
 
                         CleanResult cleanResult = category.Clean(delegate(int percent)
                         {
-                            int within = percent;
                             Post(delegate
                             {
                                 // Maps a category's own percent onto the whole run. With 3
                                 // selected categories, the second (baseIndex 1) at 50% gives (1 +
                                 // 0.5) / 3 * 100 = 50; the clamp keeps out-of-range percents
                                 // within 0..100.
-                                int overall = (int)(((baseIndex + within / 100.0) / totalCategories) * 100.0);
+                                int overall = (int)(((baseIndex + percent / 100.0) / totalCategories) * 100.0);
                                 _stepBar.SetValue(Math.Max(0, Math.Min(100, overall)));
                             });
                         });
